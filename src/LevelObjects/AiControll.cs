@@ -60,7 +60,7 @@ namespace LevelObjects
 
                 foreach (ItemView iv in arItems)
                 {
-                    Vector3 vDir = (m_owner.View.m_weaponSlots[0].transform.position - iv.transform.position);
+                    Vector3 vDir = (iv.transform.position - m_owner.View.m_weaponSlots[0].transform.position);
                     vDir.y = m_owner.View.m_weaponSlots[0].transform.position.y;
 
                     Debug.DrawLine(m_owner.View.m_weaponSlots[0].transform.position, vDir);
