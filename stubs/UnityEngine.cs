@@ -211,9 +211,10 @@ namespace UnityEngine
     //=====================================================
     public class Material : Object
     {
-        private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
-
-        public void SetFloat(int nameID, float value) { m_floats[nameID] = value; }
+        // Read by the renderer only, and there is none here
+        public void SetFloat(int nameID, float value)
+        {
+        }
     }
     //=====================================================
     public class GameObject : Object
