@@ -69,7 +69,7 @@ namespace Example
             WeaponViewEffect effect = Firing(beam);
             Say("RIGHT Attack, 0.5 s later: beam length " + Length(beam) + ", width " + Math.Round(effect.m_lines[0].widthMultiplier, 2)
                 + ", barrel turned to " + beam.View.m_animationElement.localRotation + "; enemy's beam length " + Length(enemyGun));
-            s_scene.m_enemy.transform.localPosition = new Vector3(30, 0, 20);
+            s_scene.m_enemy.transform.localPosition = new Vector3(30, 0, -20);
             Scene.Run(0.3f);
             Say("the enemy moves out of the line: beam length " + Length(beam) + "; enemy's beam firing " + (Firing(enemyGun) != null));
             beam.EndFire();
@@ -114,7 +114,7 @@ namespace Example
             Say("TOP_RIGHT AltAttack: the module allows no fire, in fire " + guided.IsInFire);
 
             Title("12 AI control (the bot, item 3)");
-            s_scene.m_enemy.transform.localPosition = new Vector3(0, 0, 20);
+            s_scene.m_enemy.transform.localPosition = new Vector3(0, 0, -20);
             s_scene.m_bot.transform.localPosition = new Vector3(20, 0, 0);
             Scene.Run(1.2f);
             Say("the enemy is back, the bot moves in, 1.2 s: the enemy is behind the MapCell wall, the player is not");

@@ -22,6 +22,7 @@ namespace Example
         public ForeignPlayer m_enemy;
         public ForeignPlayer m_player;
         public ForeignPlayer m_bot;
+        public Transform m_wall;
 
         //=====================================================
         public static Scene Build()
@@ -48,9 +49,8 @@ namespace Example
             WeaponController module = Prefab(prefabs, EWeaponShootType.BULLET, EWeaponAnimationType.PARTICLES, shot);
 
             Scene scene = new Scene();
-            scene.m_enemy = Ship(new Vector3(0, 0, 20), Item(2, false, Gun(2, EWeaponType.Plasma, 2)),
+            scene.m_enemy = Ship(new Vector3(0, 0, -20), Item(2, false, Gun(2, EWeaponType.Plasma, 2)),
                 new[] { ESlotType.LEFT }, guided);
-            scene.m_enemy.transform.localRotation = Quaternion.Euler(0, 180, 0);
             scene.m_player = Ship(Vector3.zero, Item(1, true, Gun(1, EWeaponType.Cannon, 1), Gun(2, EWeaponType.Plasma, 2),
                 Gun(3, EWeaponType.Gatling, 3), Gun(5, EWeaponType.Plasma, 2), Gun(4, EWeaponType.Mine, 4)),
                 new[] { ESlotType.LEFT, ESlotType.RIGHT, ESlotType.TOP_LEFT, ESlotType.TOP_RIGHT, ESlotType.MODULE },
@@ -59,7 +59,8 @@ namespace Example
             scene.m_bot.m_aiDriven = true;
 
             GameObject wall = new GameObject { layer = LayerMask.NameToLayer("MapCell") };
-            wall.transform.localPosition = new Vector3(10, 0, 10);
+            scene.m_wall = wall.transform;
+            wall.transform.localPosition = new Vector3(10, 0, -10);
             wall.AddComponent<SphereCollider>().radius = 2;
             return scene;
         }

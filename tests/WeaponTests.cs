@@ -71,9 +71,12 @@ namespace Tests
         {
             WeaponController beam = Player(ESlotType.RIGHT);
             beam.Attack();
-            Scene.Run(0.5f);
+            for (int frame = 0; frame < 5; frame++)
+            {
+                Scene.Run(0.1f);
+                Assert.Equal(16, Effects(beam).Single().m_lines[0].GetPosition(1).z, 2);
+            }
             WeaponViewEffect effect = Effects(beam).Single();
-            Assert.Equal(18, effect.m_lines[0].GetPosition(1).z, 2);
             Assert.Equal(4.5, effect.m_lines[0].widthMultiplier, 2);
             Assert.EndsWith(", 2)", Sent("Cl2Sv_Attack").Last());
             beam.EndFire();
@@ -89,7 +92,7 @@ namespace Tests
             Assert.Empty(Effects(Enemy));
             Scene.Run(0.2f);
             Assert.True(Effects(Enemy).Single().InFire);
-            m_scene.m_enemy.transform.localPosition = new Vector3(30, 0, 20);
+            m_scene.m_enemy.transform.localPosition = new Vector3(30, 0, -20);
             Scene.Run(0.1f);
             Assert.False(Effects(Enemy).Single().InFire);
         }
@@ -114,9 +117,8 @@ namespace Tests
             cannon.OnCastBullet();
             cannon.OnCastBullet();
             Assert.Single(Effects(cannon));
-            Scene.Run(0.1f);
+            Scene.Run(0.2f);
             Assert.NotEqual(0, cannon.View.transform.localPosition.x);
-            Scene.Run(0.1f);
             cannon.OnCastBullet();
             Assert.Equal(2, Effects(cannon).Length);
             Scene.Run(4.4f);
@@ -168,13 +170,17 @@ namespace Tests
             Scene.Run(0.2f);
             Assert.Empty(m_scene.Sent);
         }
-        // The enemy comes first but is behind the MapCell wall; a request every 0.4 s
+        // The enemy comes first but is behind the MapCell wall, also with the sea lifted off height zero; a request every 0.4 s
         [Fact]
         public void AiControl()
         {
             m_scene.m_bot.transform.localPosition = new Vector3(20, 0, 0);
             Scene.Run(1.2f);
             Assert.Equal(Enumerable.Repeat("Cl2Sv_AiRequest(3, AttackPlayer, (20.00, 0.00, 0.00), (0.00, 0.00, 0.00), )", 3), Sent("Cl2Sv_AiRequest"));
+            foreach (Transform node in new[] { m_scene.m_player.transform, m_scene.m_enemy.transform, m_scene.m_bot.transform, m_scene.m_wall })
+                node.localPosition += new Vector3(0, 6, 0);
+            Scene.Run(0.4f);
+            Assert.Equal("Cl2Sv_AiRequest(3, AttackPlayer, (20.00, 6.00, 0.00), (0.00, 6.00, 0.00), )", Sent("Cl2Sv_AiRequest").Last());
         }
         [Fact]
         public void EndFireWithinHalfSecondIsRefusedUnlessFromServer()
@@ -208,7 +214,7 @@ namespace Tests
         [Fact]
         public void BeamReachesItsRangeWhenNothingIsHit()
         {
-            m_scene.m_enemy.transform.localPosition = new Vector3(30, 0, 20);
+            m_scene.m_enemy.transform.localPosition = new Vector3(30, 0, -20);
             WeaponController beam = Player(ESlotType.RIGHT);
             beam.Attack();
             Scene.Run(0.5f);

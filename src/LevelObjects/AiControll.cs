@@ -61,7 +61,7 @@ namespace LevelObjects
                 foreach (ItemView iv in arItems)
                 {
                     Vector3 vDir = (iv.transform.position - m_owner.View.m_weaponSlots[0].transform.position);
-                    vDir.y = m_owner.View.m_weaponSlots[0].transform.position.y;
+                    vDir.y = 0;
 
                     Debug.DrawLine(m_owner.View.m_weaponSlots[0].transform.position, vDir);
 

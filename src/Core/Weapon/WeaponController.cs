@@ -401,7 +401,7 @@ namespace Core.Weapon
                 if (m_bulletSpawnPoint.lossyScale.z < 0)
                 {
                     //If weapon spawn point has negative scale we set a new scale of spawn object with Z axis changed to (-1)
-                    m_bulletSpawnPoint.transform.localScale = new Vector3(1f, 1f, -1f);
+                    m_fireEffects.transform.localScale = new Vector3(1f, 1f, -1f);
                 }
 
                 m_fireEffects.BeginFire();

@@ -89,7 +89,7 @@ namespace Core.Weapon
                         float startTime = Time.time;
                         while (true)
                         {
-                            transform.localPosition = Vector3.Lerp(Vector3.zero, offset, Mathf.PingPong(Time.time, m_animationTime));
+                            transform.localPosition = Vector3.Lerp(Vector3.zero, offset, Mathf.PingPong(Time.time - startTime, m_animationTime) / m_animationTime);
                             if (!loop && Time.time - startTime > m_animationTime * 2)
                             {
                                 yield break;

@@ -111,7 +111,7 @@ namespace Core.Weapon
                 yield return null;
             }
 
-            laser.SetPosition(1, Vector3.zero);
+            laser.SetPosition(0, Vector3.zero);
         }
         //=====================================================
         private IEnumerator AnimateLaserEnd(LineRenderer laser)
