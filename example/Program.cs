@@ -32,7 +32,7 @@ namespace Example
                 Say((w == enemyGun ? "enemy " : "player ") + w.Slot.Type + ": " + w.WeaponType + " on " + w.SlotType
                     + ", slot kind " + WeaponSlot.GetWeaponSlotType(w.Slot.Type) + ", model under the slot " + (w.View.transform.parent == w.Slot.transform)
                     + ", mirrored " + (w.View.m_reflectModel.localScale.z < 0) + ", spawn point " + w.BulletSpawnPoint.position
-                    + ", targeting modules " + w.GetComponentsInChildren<TargeringModule>().Length);
+                    + ", targeting modules " + w.GetComponentsInChildren<TargetingModule>().Length);
             }
             Say("MINA: slot kind " + WeaponSlot.GetWeaponSlotType(ESlotType.MINA));
 

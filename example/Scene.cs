@@ -45,7 +45,7 @@ namespace Example
             gatling.m_shootDelayEffectPref = Node(prefabs).AddComponent<ParticleSystem>();
             WeaponController guided = Prefab(prefabs, EWeaponShootType.LASER, EWeaponAnimationType.MOVE_BACK, beam);
             guided.m_activeOnlyInSuccessHit = true;
-            guided.m_targetingPref = Node(prefabs).AddComponent<TargeringModule>();
+            guided.m_targetingPref = Node(prefabs).AddComponent<TargetingModule>();
             WeaponController module = Prefab(prefabs, EWeaponShootType.BULLET, EWeaponAnimationType.PARTICLES, shot);
 
             Scene scene = new Scene();

@@ -163,8 +163,8 @@ namespace Tests
         public void TargetingModule()
         {
             WeaponController guided = Player(ESlotType.TOP_RIGHT);
-            Assert.Single(guided.GetComponentsInChildren<TargeringModule>());
-            Assert.Empty(Enemy.GetComponentsInChildren<TargeringModule>());
+            Assert.Single(guided.GetComponentsInChildren<TargetingModule>());
+            Assert.Empty(Enemy.GetComponentsInChildren<TargetingModule>());
             Assert.False(guided.IsCanFire());
             guided.AltAttack();
             Scene.Run(0.2f);

@@ -39,7 +39,7 @@ namespace Core.Weapon
         public Sprite m_icon;
 
         //Модуль наведения пушки
-        public TargeringModule m_targetingPref;
+        public TargetingModule m_targetingPref;
 
         //Создавать fire effect картинки только когда есть попадание
         public bool m_activeOnlyInSuccessHit;
@@ -53,7 +53,7 @@ namespace Core.Weapon
         private WeaponView m_weaponView;
         private WeaponViewEffect m_fireEffects;
 
-        private TargeringModule m_targeting;
+        private TargetingModule m_targeting;
 
         private float m_shootEffectSpawnTime;
 
@@ -128,7 +128,7 @@ namespace Core.Weapon
             {
                 if (m_targetingPref != null)
                 {
-                    m_targeting = Instantiate(m_targetingPref, transform, false) as TargeringModule;
+                    m_targeting = Instantiate(m_targetingPref, transform, false) as TargetingModule;
                 }
 
                 if (m_targeting != null)

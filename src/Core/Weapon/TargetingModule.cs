@@ -6,7 +6,7 @@ namespace Core.Weapon
     //====================================================
     //  Наведение пушки на цель
     //====================================================
-    public class TargeringModule : MonoBehaviour
+    public class TargetingModule : MonoBehaviour
     {
         protected WeaponController m_weapon;
 
