@@ -482,7 +482,7 @@ namespace Core.Weapon
             //Если луч может ударить, то удалаем запрос на выстрел из очереди и переопределяем его
             if (m_baseWeapon.IsCanAttack())
             {
-                int targetId = TraiceBullet(m_bulletSpawnPoint);
+                int targetId = TraceBullet(m_bulletSpawnPoint);
                 
                 m_baseWeapon.TryAttack(Vector3.zero, Vector3.zero, (int)Slot.m_type, true, targetId);
                 return;
@@ -490,7 +490,7 @@ namespace Core.Weapon
         }
         //=============================================================================
         // Определяем не собирается ли бить пушка по другому игроку
-        private int TraiceBullet(Transform from)
+        private int TraceBullet(Transform from)
         {
             Vector3 dir = from.forward;
             if (from.lossyScale.z < 0)

@@ -32,9 +32,9 @@ namespace Core.Weapon
             }
         }
         //==========================================================
-        public void Init(bool isRigth)
+        public void Init(bool isRight)
         {
-            if (m_reflectModel != null && isRigth)
+            if (m_reflectModel != null && isRight)
             {
                 m_reflectModel.localScale = new Vector3(1f, 1f, -1f);
             }
