@@ -10,7 +10,7 @@ namespace LevelObjects
     {
         public bool m_aiDriven;
 
-        private AiControll m_ai;
+        private AiControl m_ai;
 
         //=====================================================
         public ItemView View { get { return GetComponent<ItemView>(); } }
@@ -31,7 +31,7 @@ namespace LevelObjects
             }
 
             if (m_aiDriven)
-                m_ai = new AiControll(this);
+                m_ai = new AiControl(this);
         }
         //=====================================================
         void Update()

@@ -7,11 +7,11 @@ using System.Collections.Generic;
 
 namespace LevelObjects
 {
-    public class AiControll 
+    public class AiControl 
     {
         private ForeignPlayer m_owner;
 
-        public AiControll(ForeignPlayer owner)
+        public AiControl(ForeignPlayer owner)
         {
             m_owner = owner;
         }
