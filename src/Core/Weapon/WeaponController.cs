@@ -128,7 +128,7 @@ namespace Core.Weapon
             {
                 if (m_targetingPref != null)
                 {
-                    m_targeting = Instantiate(m_targetingPref, transform, false) as TargetingModule;
+                    m_targeting = Instantiate(m_targetingPref, transform, false);
                 }
 
                 if (m_targeting != null)

@@ -101,7 +101,6 @@ namespace Core.Weapon
                     {
                         Transform arrow = m_animationElement.GetChild(0);
 
-                        float startTime = Time.time;
                         while (true)
                         {
                             arrow.localRotation = Quaternion.Euler(0, 0, -Time.time * m_animationTime);
